@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PanelScript : MonoBehaviour
+{
+    public void SetActive(bool active)
+    {
+        gameObject.SetActive(active);
+    }
+}
