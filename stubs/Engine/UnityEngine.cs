@@ -13,7 +13,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
+        public virtual string name { get; set; }
         internal bool destroyed;
         internal virtual bool IsDestroyed => destroyed;
 
@@ -36,8 +36,10 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) => ((target as Component)?.gameObject ?? (GameObject)target).keepOnLoad = true;
 
-        public static T FindObjectOfType<T>() where T : Object =>
-            GameObject.live.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            GameObject.live.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
 
         /// <summary>Copies the original's GameObject and those under it; references inside the copy point at the copies.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -143,6 +145,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
         internal override bool IsDestroyed => destroyed || gameObject.IsDestroyed;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
