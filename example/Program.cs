@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Help = "login ID | clear | server N | leaderboard | global | news | offline A B C D (0 empty, 1 person, 2 robot) | online 2|4 | dice N | piece N | panel PASSWORD | custom N | ok | exit | quit | (empty: look again)";
+    const string Help = "login ID | clear | server N | leaderboard | global | news | offline [A B C D] (each seat: 0 empty, 1 person, 2 robot) | online 2|4 | dice N | piece N | panel PASSWORD | custom N | ok | exit | quit | (empty: look again)";
 
     public static void Main(string[] args)
     {
@@ -46,6 +46,7 @@ public static class Program
             case "offline":
                 Open(m.offlineMatch.gameObject);
                 Host.Run(0);
+                if (words.Length == 1) break;
                 for (int i = 0; i < 4; i++)
                     for (int j = 0; j < 3; j++) m.seats[i, j].isOn = Number(i + 1) == j;
                 m.matchButton.onClick.Invoke();
