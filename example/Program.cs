@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Help = "login ID | clear | server N | leaderboard | global | news | offline [A B C D] (each seat: 0 empty, 1 person, 2 robot) | online 2|4 | dice N | piece N | panel PASSWORD | custom N | ok | exit | quit | (empty: look again)";
+    const string Help = "login ID | clear | server N | leaderboard | global | news | offline [A B C D] (each seat: 0 empty, 1 person, 2 robot) | online 2|4 | dice N | piece N | panel PASSWORD | custom N | ok | exit | quit | help | (empty: look again)";
 
     public static void Main(string[] args)
     {

@@ -84,7 +84,7 @@ public class OfflineJobsTests
     public void TheDoorClosesThenRunsWhatComesNext()
     {
         Host.Start("127.0.0.1:1");
-        var door = Host.menu.door.Set("transationTime", 0.2f);
+        var door = Host.menu.door.Set("transationTime", 0.5f);
         bool done = false;
         door.CloseDoor(() => done = true);
         Assert.Contains("درب بسته است", Screen());
