@@ -1,7 +1,6 @@
 // The host's console: one typed command a button or field, then what the screen shows.
 using System;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 
 public static class Program
@@ -75,9 +74,7 @@ public static class Program
     static void Show()
     {
         Console.WriteLine("----- screen -----");
-        foreach (var text in UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => t.text != "")) Console.WriteLine(text.name + ": " + text.text);
-        foreach (var text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.text != "")) Console.WriteLine(text.name + ": " + text.text);
-        foreach (var toggle in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>().Where(t => t.isOn)) Console.WriteLine(toggle.name + ": on");
+        Console.WriteLine(Host.Screen());
         var client = LudoClient.instance;
         if (client != null && client.data != null)
         {

@@ -49,7 +49,7 @@ public class MultiplayerManager : MonoBehaviour
         socket.ReceivedMatchState += matchState => mainThread.Post(_ => ReciveMatchState(matchState), null);
         try
         {
-            var result = await NakamaManager.Instance.Client.RpcAsync(NakamaManager.Instance.Session, "get_player_data");
+            var result = await Rpc("get_player_data");
             playerData = result.Payload.FromJson<PlayerData>();
             state = State.MainMenu;
         }
@@ -59,11 +59,16 @@ public class MultiplayerManager : MonoBehaviour
         }
     }
 
+    private Task<IApiRpc> Rpc(string id)
+    {
+        return NakamaManager.Instance.Client.RpcAsync(NakamaManager.Instance.Session, id);
+    }
+
     public async Task<LeaderboardData> GetLeaderboard(string rpcId)
     {
         try
         {
-            var result = await NakamaManager.Instance.Client.RpcAsync(NakamaManager.Instance.Session, rpcId);
+            var result = await Rpc(rpcId);
             return result.Payload.FromJson<LeaderboardData>();
         }
         catch (Exception e)
@@ -74,7 +79,7 @@ public class MultiplayerManager : MonoBehaviour
 
     public async Task<List<MassageResult>> GetNews()
     {
-        var result = await NakamaManager.Instance.Client.RpcAsync(NakamaManager.Instance.Session, "get_news");
+        var result = await Rpc("get_news");
         return result.Payload.FromJson<List<MassageResult>>();
     }
 

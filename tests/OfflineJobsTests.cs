@@ -1,15 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 using Xunit;
+using static Host;
 
 public class OfflineJobsTests
 {
-    public static string Screen() => string.Join("\n", UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Select(t => t.text)
-        .Concat(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Select(t => t.text)));
-
     static void StartOffline(params int[] seats)
     {
         var m = Host.menu;

@@ -12,7 +12,7 @@ using Nakama.Helpers;
 using RTLTMPro;
 using UnityEngine;
 using Xunit;
-using static OfflineJobsTests;
+using static Host;
 
 public class ServerJobsTests : IDisposable
 {
@@ -106,7 +106,7 @@ public class ServerJobsTests : IDisposable
         Login("player-1");
         Host.menu.news.gameObject.SetActive(true);
         Assert.True(Host.Run(10, () => UnityEngine.Object.FindObjectsOfType<Massage>().Length == 1));
-        Assert.Contains("خط یک\nخط دو\n1404/10/11\nخبر", Screen());
+        Assert.Contains("massageText: خط یک\nخط دو\ndate: 1404/10/11\ntitle: خبر", Screen());
         Assert.Equal(136, UnityEngine.Object.FindObjectOfType<Massage>().GetComponent<RectTransform>().sizeDelta.y);
     }
 
