@@ -38,7 +38,12 @@ public class MultiplayerManager : MonoBehaviour
     {
         mainThread = SynchronizationContext.Current;
         NakamaManager.Instance.onLoginSuccess += OnLoginSuccess;
-        NakamaManager.Instance.onLoginFail += message => ErrorHandler.Instance.ShowError(new ServerException(ServerException.ErrorCode.Login, message));
+        NakamaManager.Instance.onLoginFail += LoginFailed;
+    }
+
+    private void LoginFailed(string message)
+    {
+        ErrorHandler.Instance.ShowError(new ServerException(ServerException.ErrorCode.Login, message));
     }
 
     private async void OnLoginSuccess()
@@ -55,7 +60,7 @@ public class MultiplayerManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            ErrorHandler.Instance.ShowError(new ServerException(ServerException.ErrorCode.Login, e.Message));
+            LoginFailed(e.Message);
         }
     }
 

@@ -45,8 +45,9 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             var root = (original as Component)?.gameObject ?? (GameObject)(Object)original;
+            var tree = root.Tree().ToList();
             var copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            foreach (var g in root.Tree())
+            foreach (var g in tree)
             {
                 copies[g] = g.MemberwiseClone();
                 foreach (var c in g.components) copies[c] = c.MemberwiseClone();
@@ -54,7 +55,7 @@ namespace UnityEngine
             foreach (var copy in copies.Values) Remap(copy, copies);
             var rootCopy = (GameObject)copies[root];
             rootCopy.transform.SetParent(parent);
-            foreach (var g in root.Tree().Select(g => (GameObject)copies[g]))
+            foreach (var g in tree.Select(g => (GameObject)copies[g]))
             {
                 GameObject.live.Add(g);
                 foreach (var b in g.components.OfType<MonoBehaviour>()) { b.started = false; b.Send("Awake"); }
@@ -303,7 +304,7 @@ namespace UnityEngine
                 waiting.Remove(coroutine);
                 Run(coroutine.Step);
             }
-            foreach (var behaviour in GameObject.live.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().ToList())
+            foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
             {
                 if (behaviour.gameObject.IsDestroyed || !behaviour.gameObject.activeInHierarchy) continue;
                 if (!behaviour.started) { behaviour.started = true; Run(() => behaviour.Send("Start")); }

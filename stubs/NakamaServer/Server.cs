@@ -227,6 +227,7 @@ public class NakamaServer
                 }
                 else
                 {
+                    // As LudoServer.ApplyCustomData does, without its send back through MultiplayerManager.
                     var data = JsonUtility.FromJson<MatchData>(json);
                     for (int i = 0; i < 4; i++)
                     {
