@@ -22,6 +22,11 @@ public class LeaderboardItem : MonoBehaviour
         if (leaderboardState == state.weekly)
         {
             medalsParent.SetActive(true);
+            // A row refilled while active keeps no medal from its earlier rank.
+            foreach (var item in medals)
+            {
+                item.SetActive(false);
+            }
             // Ranks 1 to 3 get their own medal. Ranks 4 to 10 share the last medal, so medals
             // needs at least four entries.
             if (data.rank <= 3)

@@ -211,14 +211,16 @@ public class LudoServer
                 }
                 data.match_players[message.playerIndex].pieces[message.selectedIndex] = next_pos;
 
-                // A 6 keeps the turn but does not roll new dice, so the remaining dice stay in the
-                // list.
-                if (dice != 6)
+                // A 6 keeps the turn but does not roll new dice: the used 6 leaves the list and the
+                // remaining dice stay. With no dice left, the turn passes.
+                data.dice.RemoveAt(message.diceIndex);
+                if (dice != 6 || data.dice.Count == 0)
                 {
                     NextTurn();
                 }
                 else
                 {
+                    data.diceIndex = -1;
                     data.match_state = MatchData.MatchState.rolling;
                 }
             }

@@ -15,10 +15,10 @@ public class MassageMenu : MonoBehaviour
     }
     public async void ShowNews()
     {
-        // Old news is cleared before the await, so the list is empty while the request is in
-        // flight.
-        ResetMassages();
+        // Old news is cleared after the await, so a second call that was pending at the same time
+        // does not leave both calls' news in the list.
         var result = await MultiplayerManager.Instance.GetNews();
+        ResetMassages();
 
         foreach (var item in result)
         {

@@ -69,7 +69,7 @@ public class RulesTests
         var data = Play(server, 3, 0, 0);
         Assert.Equal(3, data.turn);
         Assert.Equal(MatchData.MatchState.rolling, data.match_state);
-        Assert.Equal(new[] { 6, 2 }, data.dice);
+        Assert.Equal(new[] { 2 }, data.dice);
     }
 
     [Fact]
