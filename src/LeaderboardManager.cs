@@ -92,13 +92,11 @@ public class LeaderboardManager : MonoBehaviour
                     items[j].init(result.userBucketRecords[j], state);
                 }
 
-                int temp = j;
-
                 //While loop for deleting
-                while (items.Count > temp)
+                while (items.Count > j)
                 {
-                    Destroy(items[temp].gameObject);
-                    items.RemoveAt(temp);
+                    Destroy(items[j].gameObject);
+                    items.RemoveAt(j);
                 }
             }
             else
@@ -112,9 +110,9 @@ public class LeaderboardManager : MonoBehaviour
                 //For loop for creating new items
                 for (; j < result.userBucketRecords.Count; j++)
                 {
-                    var tempStore = Instantiate(leaderboardItem, itemsTransform);
-                    tempStore.init(result.userBucketRecords[j], state);
-                    items.Add(tempStore);
+                    var tempItem = Instantiate(leaderboardItem, itemsTransform);
+                    tempItem.init(result.userBucketRecords[j], state);
+                    items.Add(tempItem);
                 }
             }
             //Self Rank part
@@ -131,14 +129,13 @@ public class LeaderboardManager : MonoBehaviour
 
     }
     /// <summary>
-    /// Despite the parameter name, the value is treated as a number of seconds. For example, 90061
-    /// gives 1 day, 1 hour and 1 minute. Seconds are dropped, so anything under a minute gives an
-    /// empty string.
+    /// The value is a number of seconds. For example, 90061 gives 1 day, 1 hour and 1 minute.
+    /// Seconds are dropped, so anything under a minute gives an empty string.
     /// </summary>
-    private string fixTimeFormat(int unixTime)
+    private string fixTimeFormat(int seconds)
     {
         string formatedTime = "";
-        int minutes = unixTime / 60;
+        int minutes = seconds / 60;
         int hours = minutes / 60;
         minutes %= 60;
         int days = hours / 24;
