@@ -12,8 +12,8 @@ public class Massage : MonoBehaviour
     {
         // date is in milliseconds and is divided by 1000 here, which drops the fractional seconds.
         // The time is converted as UTC.
-        var DateTime = ConvertUnixTimeToDateTime(date / 1000);
-        this.date.text = DateTime.ToPersianDateTime().ToPersianDigitalDateString();
+        var dateTime = ConvertUnixTimeToDateTime(date / 1000);
+        this.date.text = dateTime.ToPersianDateTime().ToPersianDigitalDateString();
         massageText.text = massage;
         this.title.text = title;
         FixSizeBasedOnTextLenght();
@@ -23,12 +23,12 @@ public class Massage : MonoBehaviour
 
     private void FixSizeBasedOnTextLenght()
     {
-        RectTransform rt2 = massageText.GetComponent<RectTransform>();
-        RectTransform rt3 = GetComponent<RectTransform>();
+        RectTransform textRect = massageText.GetComponent<RectTransform>();
+        RectTransform rect = GetComponent<RectTransform>();
         // The height grows by the difference between the text's preferred height and its current
         // height, so calling this twice would count that growth twice.
-        float extra = massageText.preferredHeight - rt2.sizeDelta.y;
-        rt3.sizeDelta += new Vector2(0, extra);
+        float extraHeight = massageText.preferredHeight - textRect.sizeDelta.y;
+        rect.sizeDelta += new Vector2(0, extraHeight);
     }
 
     System.DateTime ConvertUnixTimeToDateTime(double unixtime)
