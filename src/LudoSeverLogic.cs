@@ -234,7 +234,7 @@ public class LudoServer
     void ApplyNewDices(int playerIndex)
     {
         // A player with all four pieces at home (position 0) gets three rolls instead of one.
-        int defaultDiceListCountCount = 1;
+        int defaultDiceListCount = 1;
         bool initDice = true;// all Players in their first home
         for (int i = 0; i < 4; i++)
         {
@@ -245,11 +245,11 @@ public class LudoServer
         }
         if (initDice)
         {
-            defaultDiceListCountCount = 3;
+            defaultDiceListCount = 3;
         }
 
         data.dice.Clear();
-        data.dice.AddRange(RollDice(defaultDiceListCountCount));
+        data.dice.AddRange(RollDice(defaultDiceListCount));
     }
     public List<int> RollDice(int defaultDiceListLength)
     {
